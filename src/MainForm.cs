@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -196,7 +195,7 @@ namespace WinMP3Packer
 			this.miAbout.Click += new System.EventHandler(this.miAbout_Click);
 			this.miAboutMP3Packer.Index = 1;
 			this.miAboutMP3Packer.Text = "About &mp3packer...";
-			this.miAboutMP3Packer.Click += new System.EventHandler(this.miAboutMP3Packer_Click);
+			this.miAboutMP3Packer.Click += new System.EventHandler(this.miAbout_Click);
 			this.gbInputFiles.Controls.Add(this.lbInput);
 			this.gbInputFiles.Controls.Add(this.btAddFiles);
 			this.gbInputFiles.Controls.Add(this.btAddFolder);
@@ -577,17 +576,14 @@ namespace WinMP3Packer
 			}
 		}
 
+		/// <summary>
+		/// Both Help items show the same page; the engine's item also switches the dialog to the
+		/// engine's title, GPL note and upgrade link.
+		/// </summary>
 		private void miAbout_Click(object sender, System.EventArgs e)
 		{
 			AboutMP3PackerForm form = new AboutMP3PackerForm();
-			form.URL = new Uri(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "about.html")).AbsoluteUri;
-			form.ShowDialog(this);
-		}
-
-		private void miAboutMP3Packer_Click(object sender, System.EventArgs e)
-		{
-			AboutMP3PackerForm form = new AboutMP3PackerForm();
-			form.AboutEXE = true;
+			if (sender == miAboutMP3Packer) form.AboutEXE = true;
 			form.URL = new Uri(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "about.html")).AbsoluteUri;
 			form.ShowDialog(this);
 		}
