@@ -189,8 +189,16 @@ namespace WinMP3Packer
 						else
 						{
 							// Copy without overwrite works here because the old engine has already
-							// been moved away.
-							File.Copy(fileName, MainForm.LocationMP3PackerExe);
+							// been moved away. A failed copy moves the backup back.
+							try
+							{
+								File.Copy(fileName, MainForm.LocationMP3PackerExe);
+							}
+							catch
+							{
+								if (backup != "") File.Move(backup, MainForm.LocationMP3PackerExe);
+								throw;
+							}
 							string newVersion = MainForm.MP3PackerVersion;
 							string s = "Upgrade succeeded.";
 							s += "\nOld version: " + oldVersion;
@@ -203,8 +211,7 @@ namespace WinMP3Packer
 			}
 			catch (Exception ex)
 			{
-				// Any failure shows the full exception text. A failure after the move leaves the
-				// engine under its backup name.
+				// Any failure shows the full exception text.
 				MessageBox.Show(this, ex.ToString());	
 			}
 		}

@@ -494,9 +494,9 @@ namespace WinMP3Packer
 			s.IsStrippingEndEnabled = cbStripEnd.Checked;
 			s.IsOptionWEnabled = cbOptionW.Checked;
 			s.IsOptionZEnabled = cbOptionZ.Checked;
-			s.ExtraParams = tbExtraParams.Text;
+			// An empty box keeps a profile without extra parameters or a custom folder unchanged.
+			s.ExtraParams = tbExtraParams.Text == "" ? null : tbExtraParams.Text;
 			s.IsOutputFolderSameAsInput = rbSameFolder.Checked;
-			// An empty box keeps a profile without a custom folder unchanged.
 			s.CustomOutputFolder = tbCustomFolder.Text == "" ? null : tbCustomFolder.Text;
 			s.IsRecreatingSubFoldersEnabled = cbRecreateSubFolders.Checked;
 			s.IsCopyingUnprocessedFilesEnabled = cbCopyUnprocessed.Checked;

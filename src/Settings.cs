@@ -77,10 +77,10 @@ namespace WinMP3Packer
 		}
 
 		/// <summary>
-		/// Compares the name, the browse folders, the input, output and stripping flags, the
-		/// bitrate and the append text. It skips extraParams, isOptionWEnabled, isOptionZEnabled
-		/// and versionModified, so changing only those leaves HasChanged false. String fields
-		/// compare ordinally and case-sensitively.
+		/// Compares the name, the browse folders, the input, output, stripping and option flags,
+		/// the bitrate, the append text and the extra parameters. It skips versionModified, so
+		/// changing only that leaves HasChanged false. String fields compare ordinally and
+		/// case-sensitively.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
@@ -104,6 +104,9 @@ namespace WinMP3Packer
 				if (customOutputFolder != s.customOutputFolder) return false;
 				if (isRecreatingSubFoldersEnabled != s.isRecreatingSubFoldersEnabled) return false; 
 				if (isCopyingUnprocessedFilesEnabled != s.isCopyingUnprocessedFilesEnabled) return false;
+				if (isOptionWEnabled != s.isOptionWEnabled) return false;
+				if (isOptionZEnabled != s.isOptionZEnabled) return false;
+				if (extraParams != s.extraParams) return false;
 				return true;
 			}
 			else return false;
@@ -142,8 +145,7 @@ namespace WinMP3Packer
 		#region ICloneable Members
 
 		/// <summary>
-		/// Copies every field except extraParams, isOptionWEnabled and isOptionZEnabled, which come
-		/// back at their defaults. The clone's own snapshot is null until EndInit is called on it.
+		/// Copies every field. The clone's own snapshot is null until EndInit is called on it.
 		/// </summary>
 		public object Clone()
 		{
@@ -166,6 +168,9 @@ namespace WinMP3Packer
 			result.isRecreatingSubFoldersEnabled = isRecreatingSubFoldersEnabled;
 			result.isCopyingUnprocessedFilesEnabled = isCopyingUnprocessedFilesEnabled;
 			result.versionModified = versionModified;
+			result.isOptionWEnabled = isOptionWEnabled;
+			result.isOptionZEnabled = isOptionZEnabled;
+			result.extraParams = extraParams;
 			return result;
 		}
 

@@ -53,6 +53,8 @@ namespace WinMP3Packer.Tests
 				Settings loud = new Settings();
 				loud.SettingsName = "Loud";
 				loud.IsOverwritingExistingFilesEnabled = true;
+				loud.IsOptionZEnabled = true;
+				loud.ExtraParams = "-x";
 				first.SettingsCollection.Add(loud);
 				first.Save(file, "1.0");
 
@@ -60,7 +62,13 @@ namespace WinMP3Packer.Tests
 				Assert.Equal("Untitled", read.SettingsCollection[0].SettingsName);
 				Assert.True(read.SettingsCollection["Loud"].IsOverwritingExistingFilesEnabled);
 				Assert.Null(read.SettingsCollection["Quiet"]);
+				Settings copy = (Settings)read.SettingsCollection["Loud"].Clone();
+				Assert.True(copy.IsOptionZEnabled);
+				Assert.Equal("-x", copy.ExtraParams);
 				Assert.False(read.HasChanged());
+				read.SettingsCollection[1].IsOptionWEnabled = true;
+				Assert.True(read.HasChanged());
+				read.SettingsCollection[1].IsOptionWEnabled = false;
 				read.SettingsCollection[1].AppendText = "-packed";
 				Assert.True(read.HasChanged());
 			}
