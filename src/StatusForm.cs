@@ -40,10 +40,8 @@ namespace WinMP3Packer {
 
 		public void AppendText(string text) {
 			if(InvokeRequired) {
-				object[] par = new object[1];
-				par[0] = text;
 				// BeginInvoke queues without blocking the worker, and queued calls run in order.
-				BeginInvoke(new AppendTextDelegate(AppendText), par);
+				BeginInvoke(new AppendTextDelegate(AppendText), new object[] { text });
 			} else {
 				if (text != "") {
 					// Dropping CR first and then expanding LF makes CRLF and LF input both give
@@ -60,9 +58,7 @@ namespace WinMP3Packer {
 
 		public void AppendError(string text) {
 			if(InvokeRequired) {
-				object[] par = new object[1];
-				par[0] = text;
-				BeginInvoke(new AppendTextDelegate(AppendError), par);
+				BeginInvoke(new AppendTextDelegate(AppendError), new object[] { text });
 			} else {
 				if(text != "") {
 					AppendText(text);
@@ -108,10 +104,7 @@ namespace WinMP3Packer {
 
 		public void SetSingleProgress(int progress, int maxProgress) {
 			if(InvokeRequired) {
-				object[] par = new object[2];
-				par[0] = progress;
-				par[1] = maxProgress;
-				BeginInvoke(new SetProgressDelegate(SetSingleProgress), par);
+				BeginInvoke(new SetProgressDelegate(SetSingleProgress), new object[] { progress, maxProgress });
 			} else {
 				if(pbSingle.Maximum != maxProgress) pbSingle.Maximum = maxProgress;
 				if(pbSingle.Value != progress) pbSingle.Value = progress;
@@ -122,10 +115,7 @@ namespace WinMP3Packer {
 		public void SetBatchProgress(int progress, int maxProgress) {
 
 			if(InvokeRequired) {
-				object[] par = new object[2];
-				par[0] = progress;
-				par[1] = maxProgress;
-				BeginInvoke(new SetProgressDelegate(SetBatchProgress), par);
+				BeginInvoke(new SetProgressDelegate(SetBatchProgress), new object[] { progress, maxProgress });
 			} else {
 				// Reset before applying the new range so the recomputed value starts from zero
 				// rather than the previous batch.
@@ -164,7 +154,7 @@ namespace WinMP3Packer {
 			base.Dispose( disposing );
 		}
 
-		#region Code Fragments from Designer
+		#region Windows Form Designer generated code
 		private void InitializeComponent() {
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(StatusForm));
 			this.textBox1 = new System.Windows.Forms.TextBox();
@@ -324,11 +314,11 @@ namespace WinMP3Packer {
 				return bytes.ToString() + " bytes";
 			} else if(bytes < Math.Pow(2, 20)) {
 				// Binary units. Example: 1536 bytes gives "1.50 KiB".
-				return Convert.ToDouble(bytes/Math.Pow(2, 10)).ToString("N2") + " KiB";
+				return (bytes/Math.Pow(2, 10)).ToString("N2") + " KiB";
 			} else if(bytes < Math.Pow(2, 30)) {
-				return Convert.ToDouble(bytes/Math.Pow(2, 20)).ToString("N2") + " MiB";
+				return (bytes/Math.Pow(2, 20)).ToString("N2") + " MiB";
 			} else {
-				return Convert.ToDouble(bytes/Math.Pow(2, 30)).ToString("N2") + " GiB";
+				return (bytes/Math.Pow(2, 30)).ToString("N2") + " GiB";
 			}
 		}
 
