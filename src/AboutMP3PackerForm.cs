@@ -166,7 +166,7 @@ namespace WinMP3Packer
 						if (File.Exists(MainForm.LocationMP3PackerExe))
 						{
 							// Save the current mp3packer.exe version as mp3packer.backup-20050716-120000.exe
-							backup  = MainForm.LocationMP3PackerExe;
+							backup = MainForm.LocationMP3PackerExe;
 							// The match is case-sensitive. If ".exe" is not found after the first
 							// character, the backup path equals the current path.
 							int n = backup.LastIndexOf(".exe");

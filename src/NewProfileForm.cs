@@ -68,8 +68,6 @@ namespace WinMP3Packer
 			this.label1 = new System.Windows.Forms.Label();
 			this.tbSettingsName = new System.Windows.Forms.TextBox();
 			this.btOK = new System.Windows.Forms.Button();
-
-
 			this.btCancel = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			this.label1.Dock = System.Windows.Forms.DockStyle.Top;
@@ -91,8 +89,6 @@ namespace WinMP3Packer
 			this.btOK.TabIndex = 2;
 			this.btOK.Text = "OK";
 			this.btOK.Click += new System.EventHandler(this.btOK_Click);
-
-
 			this.btCancel.DialogResult = DialogResult.Cancel;
 			this.btCancel.Location = new System.Drawing.Point(224, 48);
 			this.btCancel.Name = "btCancel";
@@ -113,7 +109,7 @@ namespace WinMP3Packer
 			this.MaximizeBox = false;
 			this.Name = "NewProfileForm";
 			this.Text = "Create new profile";
-				this.Closing += new System.ComponentModel.CancelEventHandler(this.NewProfileForm_Closing);
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.NewProfileForm_Closing);
 			this.ResumeLayout(false);
 
 		}

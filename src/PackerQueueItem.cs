@@ -24,11 +24,11 @@ namespace WinMP3Packer
 		/// </summary>
 		public bool ReadBitrate()
 		{
-            MP3Header mp3header = new MP3Header();
+			MP3Header mp3header = new MP3Header();
 			bool result = mp3header.ReadMP3Information(inputFileName);
 			if (result)
 			{
-				isVBR  = mp3header.IsVBR;
+				isVBR = mp3header.IsVBR;
 				sourceBitrate = mp3header.intBitRate;
 			}
 			return result;
@@ -57,7 +57,6 @@ namespace WinMP3Packer
 
 		private bool isDefinite = false;
 		public bool IsDefinite { get { return isDefinite; } set { isDefinite = value; } }
-
 
 		/// <summary>
 		/// The item is shown by its input path wherever it is converted to text.

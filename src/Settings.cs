@@ -150,7 +150,7 @@ namespace WinMP3Packer
 		public object Clone()
 		{
 			Settings result = new Settings();
-			result.appendText  = appendText;
+			result.appendText = appendText;
 			result.settingsName = settingsName;
 			result.browseFileDirectory = browseFileDirectory;
 			result.browseFolderDirectory = browseFolderDirectory;
